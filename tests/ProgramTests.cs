@@ -1,17 +1,20 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace cmpcsl.Tests
 {
-	public class ProgramTests
+	public class ProgramTests : IDisposable
 	{
 		static readonly string ExeFolder = Path.GetFullPath(Path.Combine(AppContext.BaseDirectory, "../../../../src/bin/Debug/net48"));
 		// A PKWARE DCL stream (binary, 1 KB dictionary) that unpacks to "AIAIAIAIAIAIA".
 		static readonly byte[] ValidCmp = { 0x00, 0x04, 0x82, 0x24, 0x25, 0x8f, 0x80, 0x7f };
 
 		readonly string _dir = Directory.CreateTempSubdirectory("cmpcsl").FullName;
+
+		public void Dispose() => Directory.Delete(_dir, true);
 
 		string PathOf(string name) => Path.Combine(_dir, name);
 
@@ -20,9 +23,7 @@ namespace cmpcsl.Tests
 		{
 			File.WriteAllBytes(PathOf("in.cmp"), cmp);
 			var start = new ProcessStartInfo("mono") { WorkingDirectory = _dir, RedirectStandardOutput = true };
-			foreach (string arg in new[] { Path.Combine(exeFolder, "cmpcsl.exe"), "in.cmp", "out.raw", "status" })
-				start.ArgumentList.Add(arg);
-			foreach (string arg in reference)
+			foreach (string arg in new[] { Path.Combine(exeFolder, "cmpcsl.exe"), "in.cmp", "out.raw", "status" }.Concat(reference))
 				start.ArgumentList.Add(arg);
 			using (Process process = Process.Start(start))
 			{
