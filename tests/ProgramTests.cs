@@ -27,8 +27,9 @@ namespace cmpcsl.Tests
 				start.ArgumentList.Add(arg);
 			using (Process process = Process.Start(start))
 			{
-				process.StandardOutput.ReadToEnd();
-				process.WaitForExit();
+				process.BeginOutputReadLine();
+				if (!process.WaitForExit(20000))
+					process.Kill(true);
 			}
 			byte[] status = File.ReadAllBytes(PathOf("status"));
 			Assert.Equal(4, status.Length);
@@ -50,12 +51,15 @@ namespace cmpcsl.Tests
 		}
 
 		[Fact]
-		public void InvalidStreamGivesLibraryErrorAndMismatch()
+		public void InvalidOrTruncatedStreamGivesLibraryErrorAndMismatch()
 		{
 			File.WriteAllText(PathOf("same.bin"), "AIAIAIAIAIAIA");
 
 			Assert.True(Run(new byte[] { 0x67, 0x61, 0x72, 0x62, 0x61, 0x67, 0x65 }, ExeFolder, "same.bin") > 0);
 			Assert.Equal("False", File.ReadAllText(PathOf("same.bin.res.txt")));
+
+			// A stream cut before its end mark ends with the read error, not an endless output.
+			Assert.Equal(4, Run(ValidCmp[..^1], ExeFolder));
 		}
 
 		[Fact]
