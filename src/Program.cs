@@ -90,6 +90,7 @@ namespace cmpcsl
 			}
 			catch (Exception)
 			{
+				throw;//Main reports it, so a result file that can't be written isn't shown as success
 			}
 		}
 		
