@@ -99,9 +99,9 @@ namespace cmpcsl
 			bool bResult = false;
 			try
 			{
-				System.Byte[] OriginalByteArray = Microsoft.VisualBasic.FileIO.FileSystem.ReadAllBytes(vsRawFileCreated);
+				System.Byte[] OriginalByteArray = Microsoft.VisualBasic.FileIO.FileSystem.ReadAllBytes(vsOriginalFile);
 				
-				System.Byte[] UncompressedByteArray = Microsoft.VisualBasic.FileIO.FileSystem.ReadAllBytes (vsOriginalFile);
+				System.Byte[] UncompressedByteArray = Microsoft.VisualBasic.FileIO.FileSystem.ReadAllBytes (vsRawFileCreated);
 				
 				Int64 iLength = OriginalByteArray.Length;
 				// An empty output counts as a mismatch even when the reference is also empty, and
