@@ -72,7 +72,7 @@ namespace cmpcsl
 				
 				string strOriginalFile = _ArgsPassed[3];
 				
-				bool bNameNotNull = ! (string.IsNullOrEmpty(strOriginalFile));
+				bool bNameNotNull = !string.IsNullOrEmpty(strOriginalFile);
 				
 				if (bNameNotNull)
 				{
@@ -96,7 +96,6 @@ namespace cmpcsl
 		
 		static  bool CompareTestFile( string vsRawFileCreated , string vsOriginalFile )
 		{
-			bool bResult = false;
 			try
 			{
 				System.Byte[] OriginalByteArray = Microsoft.VisualBasic.FileIO.FileSystem.ReadAllBytes(vsOriginalFile);
@@ -106,15 +105,14 @@ namespace cmpcsl
 				Int64 iLength = OriginalByteArray.Length;
 				// An empty output counts as a mismatch even when the reference is also empty, and
 				// unequal lengths fail before memcmp runs.
-				if (iLength == 0 || iLength != (UncompressedByteArray.Length))
+				if (iLength == 0 || iLength != UncompressedByteArray.Length)
 				{
 					return false;//Memory compare is false
 				}
 				
 				// memcmp returns 0 only when all iLength bytes match; the length check above
 				// guarantees both arrays hold that many bytes.
-				bResult = (0 == memcmp(OriginalByteArray, UncompressedByteArray, iLength) );
-				return bResult;
+				return 0 == memcmp(OriginalByteArray, UncompressedByteArray, iLength);
 			}
 			catch (Exception)
 			{
@@ -137,8 +135,7 @@ namespace cmpcsl
 		{
 			try
 			{
-				int iWinError = explode64_explode(vsCmpFile, vsRawFile);
-				return iWinError;
+				return explode64_explode(vsCmpFile, vsRawFile);
 			}
 			catch (Exception ex)
 			{
